@@ -347,7 +347,7 @@ namespace Tetris
             GraphicsDevice.Clear(Color.CornflowerBlue);
 
             //draw the sprite
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             if (gameMode == 0)
             {
                 //draw the splash bg

@@ -53,7 +53,7 @@ namespace Tetris
             pendingShape = new shape();
 
             //if we spawn on stacked peices end the game
-            for (int y = 0; y < activeShape.bottomEdge(); y++)
+            for (int y = 0; y <= activeShape.bottomEdge(); y++)
             {
                 for (int x = activeShape.leftEdge(); x <= activeShape.rightEdge(); x++)
                 {
