@@ -360,6 +360,11 @@ namespace Tetris
                     gameBoard[x, (y + 1)] = gameBoard[x, y];
                 }
             }
+            //nothing is above the top row, so it is left empty
+            for (int x = 0; x < sizeX; x++)
+            {
+                gameBoard[x, 0] = 0;
+            }
         }
 
         //save active to board
@@ -609,10 +614,12 @@ namespace Tetris
             }
 
             //get the score from the registry
-            if (rKey.GetValue("score") != null)
+            object value = rKey.GetValue("score");
+            rKey.Close();
+            if (value != null)
             {
                 // The value is stored by saveScore as an int, so it is unboxed here directly.
-                return (int)rKey.GetValue("score");
+                return (int)value;
             }
             else
                 return 0;
@@ -630,6 +637,7 @@ namespace Tetris
 
                 highScore = this.score;
                 rKey.SetValue("score", this.score);
+                rKey.Close();
             }
         }
     }

@@ -63,5 +63,10 @@ namespace Microsoft.Win32
         {
             File.WriteAllText(pathOf(name), value.ToString());
         }
+
+        //each value file is closed after its read or write, so nothing is held open
+        public void Close()
+        {
+        }
     }
 }
