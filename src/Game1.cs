@@ -10,10 +10,6 @@ namespace Tetris
     /// </summary>
     public class Game1 : Microsoft.Xna.Framework.Game
     {
-        /// <summary>
-        /// gameMode holds the screen state: 0 is the level menu, 1 is play, 2 is pause and 3 is
-        /// game over.
-        /// </summary>
         GraphicsDeviceManager graphics;
         SpriteBatch spriteBatch;
         SpriteFont regularFont;
@@ -36,8 +32,9 @@ namespace Tetris
         bool keyPressFlag_Escape = false;
 
         /// <summary>
-        /// Screen state. The Update blocks are checked one after another within a single frame, so
-        /// a block can pass control to the next block in the same frame.
+        /// Screen state: 0 is the level menu, 1 is play, 2 is pause and 3 is game over. The Update
+        /// blocks are checked one after another within a single frame, so a block can pass control
+        /// to the next block in the same frame.
         /// </summary>
         public int gameMode = 0;
         /// <summary>
