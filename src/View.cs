@@ -400,7 +400,7 @@ namespace Tetris
 
                 // The level goes up when the total line count reaches level*10+10. From level 1
                 // that takes 20 lines, from level 2 it takes 30.
-                if (lines >= (((level*10)+10)))
+                if (lines >= (level*10)+10)
                 {
                     level++;
                 }
@@ -629,7 +629,7 @@ namespace Tetris
         {
             // Reads the stored value again rather than using the cached highScore. Only a strictly
             // higher score is written.
-            if (score > (getScore()))
+            if (score > getScore())
             {
                 // The key is opened writable. getScore, called just above, has already created it
                 // if it did not exist.
